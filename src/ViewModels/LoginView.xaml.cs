@@ -13,11 +13,13 @@ namespace CFS_MVVM.ViewModels
         public string Password { get; set; }
 
 
-        public System.Windows.Input.ICommand LoginCommand => ReactiveUI.ReactiveCommand.Create(Login);
-        private void Login() {
+        public System.Windows.Input.ICommand LoginCommand => ReactiveUI.ReactiveCommand.Create(() => Login(CFS_MVVM.API.ApiInstance.Instance.Login));
+        public System.Windows.Input.ICommand SignUpCommand => ReactiveUI.ReactiveCommand.Create(() => Login(CFS_MVVM.API.ApiInstance.Instance.SignUp));
+        // Logs in, or signs up, through the given service call, then opens the file view
+        private void Login(Func<string, string, System.Threading.Tasks.Task<long>> call) {
             System.Console.WriteLine($"[*] Logging in with Username=\"{Username}\"");
             Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(async () => {
-                long ret = await CFS_MVVM.API.ApiInstance.Instance.Login(Username, Password);
+                long ret = await call(Username, Password);
                 if (ret == -2) {
                     System.Console.WriteLine($"[*] Service error");
                     return;

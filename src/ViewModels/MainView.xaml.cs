@@ -70,7 +70,8 @@ namespace CFS_MVVM.ViewModels
                 if (result is { Length: > 0 })
                 {
                     string filePath = result[0];
-                    // Only the name is added to our FileItem collection
+                    // The contents go to the service under the file's name, then the name joins our FileItem collection
+                    await API.ApiInstance.Instance.UploadFile(Path.GetFileName(filePath), await File.ReadAllBytesAsync(filePath));
                     Files.Add(new FileItem(this, Path.GetFileName(filePath)));
                 }
             }
