@@ -5,9 +5,10 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.Serialization;
 using System.ServiceModel.Channels;
+using System.Xml;
 using System.Xml.Linq;
 
-XNamespace ns = "http://tempuri.org/";
+XNamespace ns = Body.Ns;
 var users = new Dictionary<string, (long Id, string Password)>();
 var files = new Dictionary<long, Dictionary<string, byte[]>>();
 var encoders = new BinaryMessageEncodingBindingElement().CreateMessageEncoderFactory();
@@ -94,12 +95,21 @@ FileStatus Upload(long user, string fileIdentifier, byte[] contents)
 // <OpResponse><OpResult>result</OpResult></OpResponse>, related to the request.
 Message Reply<T>(Message request, string op, T result)
 {
-    var doc = new XDocument();
-    using (var writer = doc.CreateWriter())
-        new DataContractSerializer(typeof(T), op + "Result", ns.NamespaceName).WriteObject(writer, result);
-    var reply = Message.CreateMessage(request.Version, request.Headers.Action + "Response", new XElement(ns + op + "Response", doc.Root).CreateReader());
+    var reply = Message.CreateMessage(request.Version, request.Headers.Action + "Response", new Body(op, typeof(T), result));
     reply.Headers.RelatesTo = request.Headers.MessageId;
     return reply;
+}
+
+class Body(string op, Type type, object result) : BodyWriter(true)
+{
+    public const string Ns = "http://tempuri.org/";
+
+    protected override void OnWriteBodyContents(XmlDictionaryWriter writer)
+    {
+        writer.WriteStartElement(op + "Response", Ns);
+        new DataContractSerializer(type, op + "Result", Ns).WriteObject(writer, result);
+        writer.WriteEndElement();
+    }
 }
 
 enum FileStatus { Success, Failure }
