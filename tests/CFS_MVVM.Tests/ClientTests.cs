@@ -86,10 +86,12 @@ public class ClientTests
     {
         await Api.SignUp("carol", "pw");
         var output = new StringWriter();
+        var stdout = Console.Out;
         Console.SetOut(output);
         Assert.Equal(-1, await Press(Start("carol", "wrong").LoginCommand));
         Assert.IsType<MainWindow>(Desktop.MainWindow);
         long id = await Press(Start("carol", "pw").LoginCommand);
+        Console.SetOut(stdout);
         Assert.Equal("Welcome, carol", Desktop.MainWindow.Title);
         Assert.Contains("[*] incorrect username/password", output.ToString());
         Assert.Contains($"[*] Got user id={id}", output.ToString());
