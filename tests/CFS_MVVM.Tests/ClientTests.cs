@@ -8,6 +8,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Platform.Storage;
 using Avalonia.ReactiveUI;
 using Avalonia.VisualTree;
 using CFS_MVVM.API;
@@ -73,6 +74,21 @@ public class ClientTests
         return Api.user_id;
     }
 
+    static MainViewModel Main => (MainViewModel)((MainView)Desktop.MainWindow.Content).DataContext;
+
+    // Answers the main window's file picker with the given file, as a user's pick would; headless windows have no picker.
+    class Picker : DispatchProxy
+    {
+        public static IStorageFile Chosen;
+        protected override object Invoke(MethodInfo method, object[] args) => method.ReturnType == typeof(bool) ? true : Task.FromResult<IReadOnlyList<IStorageFile>>([Chosen]);
+    }
+
+    static void Pick(string path)
+    {
+        Picker.Chosen = (IStorageFile)Activator.CreateInstance(typeof(IStorageFile).Assembly.GetType("Avalonia.Platform.Storage.FileIO.BclStorageFile"), new FileInfo(path));
+        typeof(TopLevel).GetField("_storageProvider", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Desktop.MainWindow, DispatchProxy.Create<IStorageProvider, Picker>());
+    }
+
     [AvaloniaFact]
     public void StartShowsGreetingAndLoginForm()
     {
@@ -110,12 +126,17 @@ public class ClientTests
     }
 
     [AvaloniaFact]
-    public async Task UploadedFileIsListedAtLogin()
+    public async Task UploadedFileIsListedAtNextLogin()
     {
         await Api.SignUp("erin", "pw");
-        Assert.Equal(ServiceReference.FileStatus.Success, await Api.UploadFile("notes.txt", [1, 2, 3]));
+        File.WriteAllBytes("notes.txt", [1, 2, 3]);
         await Press(Start("erin", "pw").LoginCommand);
-        var files = ((MainViewModel)((MainView)Desktop.MainWindow.Content).DataContext).Files;
+        Pick("notes.txt");
+        var uploaded = Main.Files;
+        Main.UploadCommand.Execute(null);
+        await Until(() => uploaded.Count > 0);
+        await Press(Start("erin", "pw").LoginCommand);
+        var files = Main.Files;
         await Until(() => files.Count > 0);
         Assert.Equal(["notes.txt"], files.Select(f => f.Name));
     }
