@@ -53,7 +53,7 @@ namespace CFS_MVVM.API
             return user_id;
         }
 
-        public async Task<string[]> GetCwd(long v)
+        public async Task<string[]> GetCwd(long user_id)
         {
             if (fileSvcClient == null)
             {

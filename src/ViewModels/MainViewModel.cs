@@ -79,13 +79,13 @@ namespace CFS_MVVM.ViewModels
 
         // Downloads a specific file
         // The Command above passes in the FileItem
-        public async void DownloadFile(FileItem filename)
+        public async void DownloadFile(FileItem file)
         {
             if (Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
             {
                 var saveDialog = new SaveFileDialog
                 {
-                    InitialFileName = filename.Name
+                    InitialFileName = file.Name
                 };
 
                 string result = await saveDialog.ShowAsync(desktop.MainWindow);
@@ -93,7 +93,7 @@ namespace CFS_MVVM.ViewModels
                 // If user picks a path, fetch the file from the service and write it there
                 if (!string.IsNullOrWhiteSpace(result))
                 {
-                    byte[] fileContents = await API.ApiInstance.Instance.DownloadFile(filename.Name, API.ApiInstance.Instance.user_id);
+                    byte[] fileContents = await API.ApiInstance.Instance.DownloadFile(file.Name, API.ApiInstance.Instance.user_id);
                     await File.WriteAllBytesAsync(result, fileContents);
                 }
             }
